@@ -189,7 +189,7 @@ namespace MinoTia.Utilities
                                            "Encounter.location[0].serviceDeliveryLocation.code",
                                            "Encounter.location[0].serviceDeliveryLocation.id",
                                            "Encounter.location[0].serviceDeliveryLocation.location",
-                                           "Encounter.location[0].serviceDeliveryLocation.location.name[0]"
+                                           "Encounter.location[0].serviceDeliveryLocation.location.name"
                                        };
 
             foreach (String member in members)

@@ -1,5 +1,5 @@
 // Stand-in for the terminology server: the coding system that CTSUtil's EVSFactory finds in the assembly
-// named by appSettings "EVSPath". It answers from vocabulary.txt, shipped beside this assembly:
+// named by appSettings "EVSPath" (this assembly, FileCodingSystem.dll). It answers from vocabulary.txt, shipped beside this assembly:
 // a header line (domain, code system, code, then one language per column) and a line per concept.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the terminology server's client API (namespace Behavior), another product that is not here.
-// Only the members CTSUtil uses; FileCodingSystem beside it answers from vocabulary.txt.
+// Only the members CTSUtil uses; the coding system itself is in ../FileCodingSystem.
 using System;
 using System.Collections.Generic;
 using MinoTia.HL7.ITS;

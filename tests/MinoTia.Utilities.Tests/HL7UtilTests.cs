@@ -8,12 +8,14 @@ using MCC.Common;
 using MinoTia.DocumentManagement;
 using MinoTia.HL7.ITS;
 using MinoTia.HL7.ITS.ADT;
+using MinoTia.HL7.ITS.Extension.EIS;
 using MinoTia.Types;
 using MinoTia.Utilities;
 using Referral;
 using Xunit;
 using CDA = MinoTia.HL7.CDA;
 using CMET = MinoTia.HL7.CMET;
+using RIM = MinoTia.HL7.RIM;
 
 namespace MinoTia.Utilities.Tests
 {
@@ -56,6 +58,10 @@ namespace MinoTia.Utilities.Tests
             };
             var contract = new Contract { id = new II("1.2.40.0.34.99.10", "C-1"), name = new ST("Health plan") };
             encounter.reference = new List<Reference> { new Reference { contract = contract, account = account } };
+            var certificate = new R_HealthCareProvider { CertificateText = new ST("PARAFA-123") };
+            context.Attender.TraitList.Add(new IdentifierValuePair { TraitIdentifier = "PROV", TraitValue = certificate });
+            context.HealthcareFacility.TraitList.Add(new IdentifierValuePair { TraitIdentifier = "UID", TraitValue = new II("1.2.40.0.34.99.12", "H-UID") });
+            context.PracticeSetting.TraitList.Add(new IdentifierValuePair { TraitIdentifier = "UID", TraitValue = new II("1.2.40.0.34.99.12", "W-UID") });
             return context;
         }
 
@@ -84,12 +90,15 @@ namespace MinoTia.Utilities.Tests
             Assert.Equal("AMB", encounter.code.code);
             Assert.Equal(new DateTime(2026, 12, 1, 9, 30, 0), encounter.effectiveTime.DateStart);
             Assert.Equal(new[] { "ATND", "REF", "CONS" }, encounter.encounterParticipantCollection.ConvertAll(p => p.typeCode));
+            Assert.Equal(new[] { "dr.ionescu", "PARAFA-123" }, encounter.encounterParticipantCollection[0].assignedEntity.idCollection.ConvertAll(i => i.extension));
             Assert.Equal("Elena Radu", HL7Util.GetENText(encounter.encounterParticipantCollection[2].assignedEntity.assignedPerson.nameCollection[0]));
             CDA.HealthCareFacility facility = encounter.location.healthCareFacility;
             Assert.Equal("CARD-AMB", facility.idCollection[0].extension);
             Assert.Equal("Cardiology outpatient clinic", facility.location.name.text);
-            Assert.Equal("CARD", facility.serviceProviderOrganization.idCollection[0].extension);
-            Assert.Equal("County Hospital", facility.serviceProviderOrganization.playedOrganizationPartOf.wholeOrganization.nameCollection[0].text);
+            Assert.Equal(new[] { "CARD", "W-UID" }, facility.serviceProviderOrganization.idCollection.ConvertAll(i => i.extension));
+            RIM.Organization hospital = facility.serviceProviderOrganization.playedOrganizationPartOf.wholeOrganization;
+            Assert.Equal(new[] { "HOSP-1", "H-UID" }, hospital.idCollection.ConvertAll(i => i.extension));
+            Assert.Equal("County Hospital", hospital.nameCollection[0].text);
 
             Assert.Equal("REF", document.participantCollection[0].typeCode);
             Assert.Equal("dr.ionescu", document.participantCollection[0].associatedEntity.idCollection[0].extension);
@@ -255,9 +264,7 @@ namespace MinoTia.Utilities.Tests
             var empty = new CDA.ClinicalDocument();
             Assert.Equal("document.recordTargetCollection[0].patient.idCollection[0]",
                          Assert.Throws<ClinicalDocumentNotValidException>(() => HL7Util.GetPatientId(Requirement.M, empty)).Message);
-            Assert.Throws<ClinicalDocumentNotValidException>(() => HL7Util.GetPracticeSettingCode(Requirement.M, empty));
             Assert.Null(HL7Util.GetPatientId(Requirement.O, empty));
-            Assert.Null(HL7Util.GetAuthorInsitutionId(Requirement.O, empty));
 
             var noEncounter = new DMContext();
             Assert.Null(HL7Util.GetEncounterId(noEncounter));

@@ -160,22 +160,17 @@ namespace MinoTia.HL7.ITS
             int index = IndexOf(bound);
             if (index < 0)
             {
-                index = items == null ? 0 : items.Length;
-                items = Append(items, new IVXB_TS());
-                ItemsElementName = Append(ItemsElementName, bound);
+                IVXB_TS[] newItems = items;
+                ItemsChoiceType2[] names = ItemsElementName;
+                index = newItems == null ? 0 : newItems.Length;
+                Array.Resize(ref newItems, index + 1);
+                Array.Resize(ref names, index + 1);
+                newItems[index] = new IVXB_TS();
+                names[index] = bound;
+                items = newItems;
+                ItemsElementName = names;
             }
             items[index].dateTimeValue = date.Value;
-        }
-
-        internal static T[] Append<T>(T[] array, T item)
-        {
-            T[] result = new T[array == null ? 1 : array.Length + 1];
-            if (array != null)
-            {
-                array.CopyTo(result, 0);
-            }
-            result[result.Length - 1] = item;
-            return result;
         }
     }
 
@@ -224,8 +219,10 @@ namespace MinoTia.HL7.ITS
             ENXP part = items == null ? null : Array.Find(items, p => p.partType == partType);
             if (part == null)
             {
-                part = new ENXP { partType = partType };
-                items = IVL_TS.Append(items, part);
+                ENXP[] parts = items;
+                Array.Resize(ref parts, parts == null ? 1 : parts.Length + 1);
+                parts[parts.Length - 1] = part = new ENXP { partType = partType };
+                items = parts;
             }
             part.text = text;
         }

@@ -431,7 +431,7 @@ namespace MinoTia.Utilities
                     id.root                          = root;
                     id.extension                     = refs[0].account.id[0].extension;
                     performer.assignedEntity.idCollection.Add(id);
-                    if(refs[0].account.code.code=="CA"||refs[0].account.code.code=="IA")//if insured / cash only
+                    if(refs[0].account.code!=null&&(refs[0].account.code.code=="CA"||refs[0].account.code.code=="IA"))//if insured / cash only
                     {
                         performer.assignedEntity.code    = new ITS.CE("PAYOR", "2.16.840.1.113883.5.110", "RoleClass",null,Resource.PAYOR_DISPLAY_NAME,null,null,null);
                         performer.assignedEntity.representedOrganization = new Organization();
@@ -440,7 +440,7 @@ namespace MinoTia.Utilities
                         name.text                        = refs[0].account.name.text;
                         performer.assignedEntity.representedOrganization.nameCollection.Add(name);
                     }
-                    else if(refs[0].account.code.code=="PA")//if self-pay
+                    else if(refs[0].account.code!=null&&refs[0].account.code.code=="PA")//if self-pay
                     {
                         performer.assignedEntity.code    = new ITS.CE("PAT", "2.16.840.1.113883.5.110", "RoleClass",null,Resource.PAT_DISPLAY_NAME,null,null,null);
                     }
@@ -666,7 +666,7 @@ namespace MinoTia.Utilities
                 healthCareFacility.idCollection = BuildCollection( sdl.id);
                 healthCareFacility.location = new Place
                                                   {
-                                                      determinerCode = sdl.location.determinerCode.ToString()
+                                                      determinerCode = sdl.location != null ? sdl.location.determinerCode.ToString() : null
                                                   };
                 if (sdl.location != null)
                     if (sdl.location.name != null)

@@ -218,8 +218,9 @@ namespace MinoTia.Utilities
                                 {
                                     try
                                     {
+                                        EntryRelationship placeholder = null;
                                         if (compo5sec.section.entryCollection[0].procedure.entryRelationshipCollection.Count == 0)
-                                            compo5sec.section.entryCollection[0].procedure.entryRelationshipCollection.Add(new EntryRelationship());
+                                            compo5sec.section.entryCollection[0].procedure.entryRelationshipCollection.Add(placeholder = new EntryRelationship());
                                         
                                         foreach (EntryRelationship entryRelationship in compo5sec.section.entryCollection[0].procedure.entryRelationshipCollection)
                                         {
@@ -229,6 +230,8 @@ namespace MinoTia.Utilities
                                             }
                                             catch { }
                                         }
+                                        if (placeholder != null)
+                                            compo5sec.section.entryCollection[0].procedure.entryRelationshipCollection.Remove(placeholder);
                                     }
                                     catch { }
                                 }

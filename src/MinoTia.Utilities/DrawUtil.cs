@@ -1,10 +1,15 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 
 namespace MinoTia.Utilities
 {
     public class DrawUtil
     {
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         public static Bitmap CombineBitmaps(Bitmap top, Bitmap bottom)
         {
             Bitmap result = new Bitmap(top.Width, top.Height, PixelFormat.Format32bppArgb);
@@ -21,7 +26,11 @@ namespace MinoTia.Utilities
             Bitmap topBmp = top.ToBitmap();
             Bitmap bottomBmp = bottom.ToBitmap();
             Bitmap c = CombineBitmaps(topBmp, bottomBmp);
-            return Icon.FromHandle(c.GetHicon());  
+            IntPtr hIcon = c.GetHicon();
+            Icon icon = (Icon)Icon.FromHandle(hIcon).Clone();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                DestroyIcon(hIcon);
+            return icon;
         }
 
     }

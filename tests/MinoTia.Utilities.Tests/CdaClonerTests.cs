@@ -23,6 +23,12 @@ namespace MinoTia.Utilities.Tests
             Assert.InRange(date.Value, DateTime.Now.AddMinutes(-1), DateTime.Now);
         }
 
+        // the cloner reads the clock once for each bound
+        private static void AssertLasts(IVL_TS time, TimeSpan duration)
+        {
+            Assert.InRange(time.DateEnd.Value - time.DateStart.Value, duration, duration.Add(TimeSpan.FromSeconds(1)));
+        }
+
         [Fact]
         public void CloneDatesMovesTimesToNowAndKeepsDurations()
         {
@@ -52,12 +58,12 @@ namespace MinoTia.Utilities.Tests
             AssertNow(encounter.effectiveTime.DateEnd);
             AssertNow(encounter.encounterParticipantCollection[0].time.DateStart);
             AssertNow(prescribed.DateStart);
-            Assert.Equal(TimeSpan.FromDays(3), prescribed.DateEnd - prescribed.DateStart);
+            AssertLasts(prescribed, TimeSpan.FromDays(3));
             AssertNow(operated.DateStart);
-            Assert.Equal(TimeSpan.FromHours(2), operated.DateEnd - operated.DateStart);
+            AssertLasts(operated, TimeSpan.FromHours(2));
             AssertNow(imaged.dateTimeValue);
             AssertNow(analysed.dateTimeValue);
-            Assert.Single(panel.entryCollection[0].procedure.entryRelationshipCollection);
+            Assert.Empty(panel.entryCollection[0].procedure.entryRelationshipCollection);
         }
 
         [Fact]

@@ -30,6 +30,8 @@ namespace MinoTia.Utilities.Tests
             Assert.Equal("1.2.40.0.34.99.1^P-4711", file.Properties["sourcePatientId"]);
             var uniqueId = (II)file.Properties["uniqueId"];
             Assert.Equal(new[] { "1.2.40.0.34.99", "500" }, new[] { uniqueId.root, uniqueId.extension });
+            var serviceTime = (IVL_TS)file.Properties["serviceTime"];
+            Assert.Equal(new DateTime?[] { new DateTime(2026, 12, 1, 9, 30, 0), new DateTime(2026, 12, 1, 9, 30, 0) }, new[] { serviceTime.DateStart, serviceTime.DateEnd });
             Assert.Equal("501", DocumentManagementUtility.GetDocumentUniqueId(context, "").extension);
         }
 

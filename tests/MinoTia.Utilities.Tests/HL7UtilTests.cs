@@ -53,7 +53,7 @@ namespace MinoTia.Utilities.Tests
             var account = new Account
             {
                 id = new List<II> { new II("1.2.40.0.34.99.11", "A-1") },
-                code = HL7Util.BuildCE(accountCode, "2.16.840.1.113883.5.4"),
+                code = accountCode == null ? null : HL7Util.BuildCE(accountCode, "2.16.840.1.113883.5.4"),
                 name = new ST("National Health Insurance")
             };
             var contract = new Contract { id = new II("1.2.40.0.34.99.10", "C-1"), name = new ST("Health plan") };
@@ -107,12 +107,19 @@ namespace MinoTia.Utilities.Tests
             Assert.Equal("Chest pain on exertion; please assess for angina.", referral.text.listCollection[0].itemCollection[0].paragraphCollection[0].Value);
             Assert.Equal("R-0815", referral.id.extension);
             Assert.NotNull(Section(document, "48768-6"));
+
+            DMContext noPlace = FullContext();
+            noPlace.Encounter.location[0].serviceDeliveryLocation.location = null;
+            facility = HL7Util.BuildClinicalDocument(noPlace).componentOf.encompassingEncounter.location.healthCareFacility;
+            Assert.Equal("CARD-AMB", facility.idCollection[0].extension);
+            Assert.Null(facility.location.name);
         }
 
         [Theory]
         [InlineData("CA", "PAYOR", "National Health Insurance")]
         [InlineData("PA", "PAT", null)]
         [InlineData("GA", "GUAR", null)]
+        [InlineData(null, "GUAR", null)]
         public void PaymentSourceNamesThePayerByAccountKind(string accountCode, string roleCode, string payorName)
         {
             CDA.ClinicalDocument document = HL7Util.BuildClinicalDocument(FullContext(accountCode));

@@ -86,6 +86,7 @@ namespace MinoTia.DocumentManagement
             if (!serviceTime.DateStart.HasValue)
                 serviceTime.DateStart = DateTime.Now;
             HL7Util.EnsureConsistency(ref serviceTime);
+            file.Properties["serviceTime"] = serviceTime;
             file.Size = data == null ? 0 : data.Length;
             file.Properties["sourcePatientId"] = context.PatientId.root + "^" + context.PatientId.extension;
             file.Properties["uniqueId"] = GetDocumentUniqueId(context, "");

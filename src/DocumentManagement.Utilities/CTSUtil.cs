@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using MinoTia.HL7.ITS;
 
 using Behavior;
-using Minotia.Configuration;
+using System.Configuration;
 using System.Reflection;
 using System.Threading;
 
@@ -101,7 +101,7 @@ namespace MinoTia.DocumentManagement.Common.Utilities
 
         static EVSFactory()
         {
-            string path = Minotia.Configuration.ConfigurationManager.AppSettings["EVSPath"];
+            string path = System.Configuration.ConfigurationManager.AppSettings["EVSPath"];
 
             Assembly assembly = Assembly.LoadFrom(path);
 

@@ -44,8 +44,8 @@ namespace MinoTia.Utilities
                     {
                         try
                         {
-                            return ((CD)c3.section.code).code == code && 
-                                ((CD)c3.section.code).codeSystem == codeSystem;
+                            return c3.section.code.code == code && 
+                                c3.section.code.codeSystem == codeSystem;
                         }
                         catch { return false; }
                     });
@@ -176,7 +176,7 @@ namespace MinoTia.Utilities
             try
             {
                 section = GetSectionByCode(cda, _laboratoryOrder[0], _laboratoryOrder[1]);
-                if (section != null && ((CD)section.code).displayName == _laboratoryResult)
+                if (section != null && section.code.displayName == _laboratoryResult)
                     section = null;
                 if (section != null)
                 {
@@ -188,7 +188,7 @@ namespace MinoTia.Utilities
                             {
                                 try
                                 {
-                                    ((TS)compo5sec.section.entryCollection[0].procedure.effectiveTime).dateTimeValue = DateTime.Now;
+                                    compo5sec.section.entryCollection[0].procedure.effectiveTime.dateTimeValue = DateTime.Now;
                                 }
                                 catch { }
                             }
@@ -204,7 +204,7 @@ namespace MinoTia.Utilities
             try
             {
                 section = GetSectionByCode(cda, _laboratoryResultCode[0], _laboratoryResultCode[1]);
-                if (section != null && ((CD)section.code).displayName != _laboratoryResult)
+                if (section != null && section.code.displayName != _laboratoryResult)
                     section = null;
                 if (section != null)
                 {
@@ -226,7 +226,7 @@ namespace MinoTia.Utilities
                                         {
                                             try
                                             {
-                                                ((TS)compo5sec.section.entryCollection[0].procedure.effectiveTime).dateTimeValue = DateTime.Now;
+                                                compo5sec.section.entryCollection[0].procedure.effectiveTime.dateTimeValue = DateTime.Now;
                                             }
                                             catch { }
                                         }
@@ -290,7 +290,7 @@ namespace MinoTia.Utilities
                     {
                         try
                         {
-                            ((TS)entry.procedure.effectiveTime).dateTimeValue = DateTime.Now;
+                            entry.procedure.effectiveTime.dateTimeValue = DateTime.Now;
                         }
                         catch { }
                     }

@@ -497,7 +497,7 @@ namespace MinoTia.Utilities
             string id ;
             if (context.IdMapping.ContainsKey(doc.code.code))
             {
-                id = (context.IdMapping[doc.code.code] as System.Collections.ArrayList)[0].ToString();
+                id = context.IdMapping[doc.code.code][0].ToString();
             }
             else
             {

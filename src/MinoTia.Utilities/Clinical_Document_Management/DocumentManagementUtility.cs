@@ -1,5 +1,4 @@
 using System.IO;
-using System.Collections;
 using System;
 using MinoTia.HL7.ITS;
 using MinoTia.Utilities;
@@ -98,7 +97,7 @@ namespace MinoTia.DocumentManagement
         {
             if (!context.IdMapping.ContainsKey("DOC"))
                 return false;
-            string documentCounter = (context.IdMapping["DOC"] as ArrayList)[0].ToString();
+            string documentCounter = context.IdMapping["DOC"][0].ToString();
             
             try
             {
@@ -120,7 +119,7 @@ namespace MinoTia.DocumentManagement
 
             if (context.IdMapping.ContainsKey("DOC"))
             {
-                documentCounter = (context.IdMapping["DOC"] as ArrayList)[0].ToString();
+                documentCounter = context.IdMapping["DOC"][0].ToString();
             }
             else throw new Exception("ID Manager Document Counter not found");
 

@@ -156,13 +156,11 @@ namespace MinoTia.Utilities
                 cloned.extension = x.extension == null ? cloned.root : x.extension;
                 return cloned as T;
             }
-            T clone = null;
             XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
             MemoryStream memoryStream = new MemoryStream();
             xmlSerializer.Serialize(memoryStream, obj);
             memoryStream.Position = 0;
-            clone = (T)xmlSerializer.Deserialize(memoryStream);
-            return clone;
+            return (T)xmlSerializer.Deserialize(memoryStream);
         }
 
         public static List<string> CanBuildClinicalDocument(DMContext context)
@@ -314,8 +312,7 @@ namespace MinoTia.Utilities
                 clinicalDocument.id = BuildIIGuid(context.DomainID.root);
                 clinicalDocument.effectiveTime              = new ITS.TS();
                 clinicalDocument.effectiveTime.dateTimeValue = DateTime.Now;
-                string extension = null;
-                clinicalDocument.setId = BuildID(context.DomainID.root, extension);
+                clinicalDocument.setId = BuildID(context.DomainID.root, null);
 
                 clinicalDocument.versionNumber = new INT(1);
 
@@ -412,8 +409,7 @@ namespace MinoTia.Utilities
 
                     ITS.II id                        = new ITS.II();
                     id.root                          = "Contract-id";
-                    string idExtension               = refs[0].contract.id.extension;
-                    id.extension                     = idExtension;
+                    id.extension                     = refs[0].contract.id.extension;
                     entry.act.idCollection.Add(id);
                     if (refs[0] != null)
                         if (refs[0].account != null)
@@ -427,8 +423,7 @@ namespace MinoTia.Utilities
                     performer.assignedEntity         = new AssignedEntity ();
                     performer.assignedEntity.classCode=MinoTia.HL7.ITS.RoleClassAssignedEntity.ASSIGNED;
                     id                               = new ITS.II();
-                    string root                      = refs[0].account.id[0].root;
-                    id.root                          = root;
+                    id.root                          = refs[0].account.id[0].root;
                     id.extension                     = refs[0].account.id[0].extension;
                     performer.assignedEntity.idCollection.Add(id);
                     if(refs[0].account.code!=null&&(refs[0].account.code.code=="CA"||refs[0].account.code.code=="IA"))//if insured / cash only
@@ -506,9 +501,7 @@ namespace MinoTia.Utilities
             try{
                 using (IDManagerProxy.IDManagerClient idm = new IDManagerProxy.IDManagerClient())
                 {
-                    string str = idm.GetNextID(id, IDMContext.GetContext(doc, context)); 
-                    ITS.II setId = new ITS.II(context.DomainID.root, str);
-                    return setId;
+                    return new ITS.II(context.DomainID.root, idm.GetNextID(id, IDMContext.GetContext(doc, context)));
                 }
             }
             catch(System.ServiceModel.FaultException<IDManager.ServiceImplementation.CounterDoesntExistException>)
@@ -526,8 +519,7 @@ namespace MinoTia.Utilities
 
         public static EncompassingEncounter BuildEncompassingEncounter(DMContext context, ADT.Encounter encounter)
         {
-            EncompassingEncounter encompassingEncounter;
-            encompassingEncounter                           = new EncompassingEncounter();
+            EncompassingEncounter encompassingEncounter     = new EncompassingEncounter();
             encompassingEncounter.idCollection              = BuildCollection(encounter.id);
             encompassingEncounter.code                      = BuildCE(encounter.code.code, encounter.code.codeSystem);
             encompassingEncounter.effectiveTime             = XmlClone(encounter.effectiveTime);

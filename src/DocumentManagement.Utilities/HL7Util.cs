@@ -1025,8 +1025,8 @@ namespace MinoTia.Utilities
         public static Boolean HasLegalAuthenticator(String clinicalDocument)
         {
             Guard.IsNullOrEmpty(clinicalDocument, "Clinical Document is null");
-            ClinicalDocument ClinicalDocument = GetClinicalDocument(clinicalDocument);
-            if (ClinicalDocument.legalAuthenticator.assignedEntity.idCollection.Count == 0)
+            ClinicalDocument doc = GetClinicalDocument(clinicalDocument);
+            if (doc.legalAuthenticator.assignedEntity.idCollection.Count == 0)
                 return false;
             return true;
         }
@@ -1034,8 +1034,8 @@ namespace MinoTia.Utilities
         public static Boolean IsDocumentSigned(String clinicalDocument)
         {
             Guard.IsNullOrEmpty(clinicalDocument, "Clinical Document is null");
-            ClinicalDocument ClinicalDocument = GetClinicalDocument(clinicalDocument);
-            if (ClinicalDocument.legalAuthenticator.assignedEntity.idCollection.Count == 0 || ClinicalDocument.legalAuthenticator.signatureCode.code != "S")
+            ClinicalDocument doc = GetClinicalDocument(clinicalDocument);
+            if (doc.legalAuthenticator.assignedEntity.idCollection.Count == 0 || doc.legalAuthenticator.signatureCode.code != "S")
                 return false;
             return true;
         }

@@ -7,7 +7,7 @@ namespace MinoTia.Utilities
     public static class CdaCloner
     {
 
-        private static string LOINC = "2.16.840.1.113883.6.1";
+        private static string LOINC = HL7Util.LOINC_CODE_SYSTEM;
         private static string[] _billingSectionCode = { "48768-6", LOINC };
         private static string[] _diagnosis = { "11496-7", LOINC };
         private static string[] _medicationPrescription = { "29305-0", LOINC }; //get the effective time
@@ -124,7 +124,7 @@ namespace MinoTia.Utilities
 
                         if (ivlts != null)
                         {
-                            TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0);
+                            TimeSpan timeSpan = TimeSpan.Zero;
                             try
                             {
                                 timeSpan = ivlts.DateEnd.Value.Subtract(ivlts.DateStart.Value);
@@ -154,7 +154,7 @@ namespace MinoTia.Utilities
 
                         if (ivlts != null)
                         {
-                            TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0);
+                            TimeSpan timeSpan = TimeSpan.Zero;
                             try
                             {
                                 timeSpan = ivlts.DateEnd.Value.Subtract(ivlts.DateStart.Value);
@@ -255,7 +255,7 @@ namespace MinoTia.Utilities
                     {
                         foreach (Entry entry in section.entryCollection)
                         {
-                            TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0);
+                            TimeSpan timeSpan = TimeSpan.Zero;
                             try
                             {
                                 timeSpan = entry.procedure.effectiveTime.DateEnd.Value.Subtract(entry.procedure.effectiveTime.DateStart.Value);

@@ -237,18 +237,18 @@ namespace MinoTia.Utilities
                         //broken link (property not existant
                         return result;
                     }
-                    int tmp;
+                    int position;
                     if (index != null)
                     {
                         result += "[" + index + "]";
-                        tmp = Int32.Parse((String)index);
+                        position = Int32.Parse((String)index);
                         System.Collections.IList collection = property.GetValue(curSource, null) as System.Collections.IList;
-                        if (collection == null || collection.Count <= tmp)
+                        if (collection == null || collection.Count <= position)
                         {
                             //broken link index not existant
                             return result;
                         }
-                        curSource = collection[tmp];
+                        curSource = collection[position];
                     }
                     else
                     {

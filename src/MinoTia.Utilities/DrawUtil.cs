@@ -25,8 +25,8 @@ namespace MinoTia.Utilities
         {
             Bitmap topBmp = top.ToBitmap();
             Bitmap bottomBmp = bottom.ToBitmap();
-            Bitmap c = CombineBitmaps(topBmp, bottomBmp);
-            IntPtr hIcon = c.GetHicon();
+            Bitmap combined = CombineBitmaps(topBmp, bottomBmp);
+            IntPtr hIcon = combined.GetHicon();
             Icon icon = (Icon)Icon.FromHandle(hIcon).Clone();
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 DestroyIcon(hIcon);

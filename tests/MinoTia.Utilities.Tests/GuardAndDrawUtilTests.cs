@@ -4,6 +4,9 @@ using System.Drawing;
 using System.IO;
 using Xunit;
 
+// Trace listeners are shared by the whole process, so tests that read the trace run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MinoTia.Utilities.Tests
 {
     public class GuardAndDrawUtilTests
